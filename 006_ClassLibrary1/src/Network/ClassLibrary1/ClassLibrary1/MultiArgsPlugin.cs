@@ -396,7 +396,7 @@ namespace Network
         }
         private bool IsInternetConnected()
         {
-            string host = "http://www.yahoo.com";
+            string host = Environment.GetEnvironmentVariable("MULTIARGS_CHECKHOST") ?? "http://www.yahoo.com";
             HttpWebRequest hwr = null;
             HttpWebResponse hresp = null;
 
