@@ -171,7 +171,6 @@ namespace MultiArgs.Tests
             {
                 string name = run.PathOf("multiargs-kill");
                 File.Copy("/bin/sleep", name);
-                Process.Start("chmod", "+x " + name).WaitForExit();
                 Process byPid = Process.Start("/bin/sleep", "60");
                 Process byName = Process.Start(name, "60");
                 run.Run("Application|KillProcess|PID|" + byPid.Id, "Application|KillProcess|Name|multiargs-kill");
