@@ -150,6 +150,10 @@ namespace MultiArgs.Tests
                 //最初の-Hideはウィンドウの状態、二つ目の窓の指定はアプリケーションへ渡る
                 run.Run("Application|RunAppAndWait|" + script + "|" + wd + "|a1|-Hide|-Max");
                 Assert.Equal(wd + "\na1 -Max\n", File.ReadAllText(Path.Combine(wd, "out.txt")));
+
+                //作業ディレクトリが空でも、次のフォルダはアプリケーションへの引数のまま
+                run.Run("Application|RunAppAndWait|" + script + "||" + wd);
+                Assert.Equal(run.Dir + "\n" + wd + "\n", File.ReadAllText(run.PathOf("out.txt")));
             }
         }
 
@@ -161,6 +165,23 @@ namespace MultiArgs.Tests
                 string script = run.Script("app.sh", "echo \"$@\" > out.txt");
                 run.Run("Application|RunApp|" + script + "|" + run.Dir + "|started");
                 Assert.True(MultiArgsRun.WaitUntil(() => File.Exists(run.PathOf("out.txt")) && File.ReadAllText(run.PathOf("out.txt")) == "started\n"));
+
+                //作業ディレクトリが空でも、次のフォルダはアプリケーションへの引数のまま
+                string folder = Directory.CreateDirectory(run.PathOf("folder")).FullName;
+                run.Run("Application|RunApp|" + script + "||" + folder);
+                Assert.True(MultiArgsRun.WaitUntil(() => File.ReadAllText(run.PathOf("out.txt")) == folder + "\n"));
+            }
+        }
+
+        [Fact]
+        public void RunMailerKeepsAnEmptySubjectInItsPlace()
+        {
+            using (MultiArgsRun run = new MultiArgsRun())
+            {
+                //monoはURLと同じ名前のプログラムを作業フォルダから探して起動する
+                run.Script("mailto:a@b.c?subject=&body=hello", "echo opened > opened.txt");
+                run.Run("Application|RunMailer|a@b.c||hello");
+                Assert.True(MultiArgsRun.WaitUntil(() => File.Exists(run.PathOf("opened.txt"))));
             }
         }
 

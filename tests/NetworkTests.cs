@@ -129,6 +129,10 @@ namespace MultiArgs.Tests
             {
                 run.Run("Network|FTPDownload|" + servers.FtpUrl + "d.txt|" + run.PathOf("d.txt") + "|user|pass|Binary|True");
                 Assert.Equal("served", File.ReadAllText(run.PathOf("d.txt")));
+
+                //転送モードが空ならアスキーモード、次のPassiveモードはその位置のまま
+                run.Run("Network|FTPDownload|" + servers.FtpUrl + "d.txt|" + run.PathOf("e.txt") + "|user|pass||True");
+                Assert.Equal("served", File.ReadAllText(run.PathOf("e.txt")));
             }
         }
 

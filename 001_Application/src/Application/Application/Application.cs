@@ -96,7 +96,7 @@ namespace Application
             try
             {
                 System.Diagnostics.ProcessStartInfo PSInfo = new System.Diagnostics.ProcessStartInfo();
-                string[] param = Args.Split(new string[]{"|"},StringSplitOptions.RemoveEmptyEntries);
+                string[] param = Args.Split(new string[]{"|"},StringSplitOptions.None);
                 if (System.IO.File.Exists(param[0])) { PSInfo.FileName = param[0]; };
                 if (System.IO.Directory.Exists(param[1])) { PSInfo.WorkingDirectory = param[1]; };
                 PSInfo.Arguments = procargs(PSInfo, param);
@@ -118,7 +118,7 @@ namespace Application
             try
             {
                 System.Diagnostics.ProcessStartInfo PSInfo = new System.Diagnostics.ProcessStartInfo();
-                string[] param = Args.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] param = Args.Split(new string[] { "|" }, StringSplitOptions.None);
                 if (System.IO.File.Exists(param[0])) { PSInfo.FileName = param[0]; };
                 if (System.IO.Directory.Exists(param[1])) { PSInfo.WorkingDirectory = param[1]; };
                 PSInfo.Arguments = procargs(PSInfo, param);
@@ -156,7 +156,7 @@ namespace Application
         {
             try
             {
-                string[] param = Args.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] param = Args.Split(new string[] { "|" }, StringSplitOptions.None);
                 string text = null;
                 for (int i = 0; param.Length > i; i++)
                 {

@@ -117,7 +117,7 @@ namespace Proc
 
         public void DoArgMethod(string AssemblyName, string Program, bool ShowDialog)
         {
-            string[] instSplit = Program.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] instSplit = Program.Split(new string[] { "|" }, StringSplitOptions.None);
             string[] paramSplit = new string[instSplit.Length - 1];
             Array.Copy(instSplit, 1, paramSplit, 0, instSplit.Length - 1);
             DoMethodFromString(AssemblyName, instSplit[0], new object[] { string.Join("|", paramSplit) }, ShowDialog);
