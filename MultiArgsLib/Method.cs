@@ -37,7 +37,7 @@ namespace MultiArgsLib
 		/// <summary>
 		/// 機能名(内部変数)
 		/// </summary>
-		private List<string> Methodnam = new List<string>();
+		private List<string> MethodNames = new List<string>();
 		/// <summary>
 		/// 機能説明
 		/// </summary>
@@ -116,7 +116,7 @@ namespace MultiArgsLib
 		public void AddMethod(string TitleName, string MethodName, string Description)
 		{
 			Title.Add(TitleName);
-			Methodnam.Add(MethodName);
+			MethodNames.Add(MethodName);
 			Descriptions.Add(Description);
 		}
 
@@ -127,7 +127,7 @@ namespace MultiArgsLib
 		{
 			get
 			{
-				return Methodnam.ToArray();
+				return MethodNames.ToArray();
 			}
 		}
 
@@ -162,9 +162,9 @@ namespace MultiArgsLib
 		private void Remove(string TitleName, string MethodName, string Description)
 		{
 			int temp = 0;
-			while (Methodnam.Count > temp)
+			while (MethodNames.Count > temp)
 			{
-				if(Methodnam[temp] == MethodName)
+				if(MethodNames[temp] == MethodName)
 				{
 					if(Title[temp] == TitleName)
 					{
@@ -172,7 +172,7 @@ namespace MultiArgsLib
 						{
 							// Remove
 							Title.Remove(TitleName);
-							Methodnam.Remove(MethodName);
+							MethodNames.Remove(MethodName);
 							Descriptions.Remove(Description);
 						}
 					}
@@ -231,7 +231,7 @@ namespace MultiArgsLib
 		private void Clear()
 		{
 			Title.Clear();
-			Methodnam.Clear();
+			MethodNames.Clear();
 			Descriptions.Clear();
 		}
 

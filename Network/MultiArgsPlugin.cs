@@ -207,7 +207,7 @@ namespace Network
                 System.Net.FtpWebResponse ftpRes =
                     (System.Net.FtpWebResponse)ftpReq.GetResponse();
                 //Streamを取得
-                System.IO.Stream reqStrm = ftpRes.GetResponseStream();
+                System.IO.Stream resStrm = ftpRes.GetResponseStream();
 
 
                 // 保存先のファイルを開く
@@ -224,7 +224,7 @@ namespace Network
                 while (true)
                 {
                     // レスポンスのストリームからバッファへ読み込む
-                    readSize = reqStrm.Read(buf, 0, buf.Length);
+                    readSize = resStrm.Read(buf, 0, buf.Length);
 
                     // 読み込むデータがなくなれば終了
                     if (readSize == 0) break;
@@ -237,7 +237,7 @@ namespace Network
                 fileStrm.Close();
 
                 // ネットワークストリームを閉じる
-                reqStrm.Close();
+                resStrm.Close();
 
 
                 // サーバーからのレスポンスを表示する

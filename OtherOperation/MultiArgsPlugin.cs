@@ -48,9 +48,9 @@ namespace OtherOperation
 		public void Wait(string Args)
 		{
 			try {
-				string[] Argss = Args.Split(new string[]{"|"}, StringSplitOptions.RemoveEmptyEntries);
+				string[] param = Args.Split(new string[]{"|"}, StringSplitOptions.RemoveEmptyEntries);
 				
-				Thread.Sleep(int.Parse(Argss[0]));
+				Thread.Sleep(int.Parse(param[0]));
 			} catch (Exception ex) {
 				mt.Log.Add("エラーが発生しました。\n" + ex.Message);
 			}

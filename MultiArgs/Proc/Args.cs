@@ -40,7 +40,7 @@ namespace Proc
                             object obj = Activator.CreateInstance(type);
                             Asms.Add(Path.GetFileNameWithoutExtension(plug));
                             objs.Add(obj);
-                            typess.Add(type);
+                            types.Add(type);
                             MethodInfo methodinfoInfo = type.GetMethod("Info", new Type[0]);
                             object obj_methodinfoInfo = methodinfoInfo.Invoke(obj, null);
                             MethodInfo methodinfoMembers = type.GetMethod("Members", new Type[0]);
@@ -95,7 +95,7 @@ namespace Proc
         public List<string> PluginInfos = new List<string>();
         public List<string> PluginCreators = new List<string>();
         private List<object> objs = new List<object>();
-        private List<Type> typess = new List<Type>();
+        private List<Type> types = new List<Type>();
         //Assembly Names
         private List<string> Asms = new List<string>();
         public Args()
@@ -109,7 +109,7 @@ namespace Proc
             {
                 if (AssemblyName == Asms[i])
                 {
-                    MethodInfo method = typess[i].GetMethod(MethodName, new Type[0]);
+                    MethodInfo method = types[i].GetMethod(MethodName, new Type[0]);
                     method.Invoke(objs[i], new object[0]);
                 }
             }
@@ -133,7 +133,7 @@ namespace Proc
                     if (AssemblyName == Asms[i])
                     {
                         Type[] params_type_arr = { typeof(string) };
-                        MethodInfo method = typess[i].GetMethod(MethodName, params_type_arr);
+                        MethodInfo method = types[i].GetMethod(MethodName, params_type_arr);
                         method.Invoke(objs[i], Parameter);
                     }
                 }
@@ -156,7 +156,7 @@ namespace Proc
         {
             for (int i = 0; objs.Count > i; i++)
             {
-                MethodInfo method = typess[i].GetMethod("WriteLog", new Type[0]);
+                MethodInfo method = types[i].GetMethod("WriteLog", new Type[0]);
                 method.Invoke(objs[i], null);
             }
         }
