@@ -13,7 +13,7 @@ namespace MultiArgsLib
 	public class Method
 	{
 
-		#region #0
+		#region 終了イベント
 		/// <summary>
 		/// このライブラリを終了する
 		/// </summary>
@@ -29,7 +29,7 @@ namespace MultiArgsLib
 		}
 		#endregion
 
-		#region #1 : 内部変数
+		#region 内部変数
 		/// <summary>
 		/// 機能一覧
 		/// </summary>
@@ -64,7 +64,7 @@ namespace MultiArgsLib
 		private string LogPathWithAsm = null;
 		#endregion
 
-		#region #2 Methodメソッド
+		#region Methodメソッド
 		/// <summary>
 		/// 初期化
 		/// </summary>

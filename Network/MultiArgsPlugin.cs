@@ -31,10 +31,8 @@ namespace Network
             //members変数化のメソッドを1つずつ取り出し
             foreach (System.Reflection.MemberInfo member in members)
             {
-                //メソッド名を取得
-                string MName = member.Name;
                 //メソッドに対する説明を書き込み
-                switch (MName)
+                switch (member.Name)
                 {
                     case "HTTPDownload":
                         mt.AddMethod("HTTPサーバーからファイルをダウンロード", member.Name,
@@ -338,7 +336,7 @@ namespace Network
 
             // アップロードするファイルを開く
             System.IO.FileStream fileStrm = new System.IO.FileStream(
-                @arg[1],
+                arg[1],
                 System.IO.FileMode.Open,
                 System.IO.FileAccess.Read);
 
